@@ -15,7 +15,7 @@ namespace waas
 			int i = 7;
 			for(; acc!=0; acc = acc/2, i--)
 			{
-				if (acc / 2d == (int)acc / 2)
+				if (acc / 2d == acc / 2)
 				{
 					acc = acc;
 				}
